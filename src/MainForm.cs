@@ -378,24 +378,43 @@ namespace del.icio.us.net
 				else
 				{
 					ProgressBarStep("You can only update your bookmarks once every " + UpdateDelay.ToString() + " hours");
-					progressBar.Value = progressBar.Maximum;
+					OnWindowThread(delegate { progressBar.Value = progressBar.Maximum; });
 				}
 
-				cancelButton.Enabled = false;
-				hideButton.Text = "&Close";
-				updateFinished = true;
-
-				// if the window is hidden while updating or if user has decided to close on success
-				// or if window isnt visible to user
-
-				if(options.CloseWindowOnSuccess || !this.Visible || options.HideWindowWhenUpdating)	
+				OnWindowThread(delegate
 				{
-					Close();
-				}
+					cancelButton.Enabled = false;
+					hideButton.Text = "&Close";
+					updateFinished = true;
+
+					// if the window is hidden while updating or if user has decided to close on success
+					// or if window isnt visible to user
+
+					if(options.CloseWindowOnSuccess || !this.Visible || options.HideWindowWhenUpdating)	
+					{
+						Close();
+					}
+				});
 			}
-			catch(Exception)
+			catch(ThreadAbortException)
 			{
-				// do nothing
+				// the user has cancelled the update
+			}
+			catch(Exception e)
+			{
+				OnWindowThread(delegate
+				{
+					MessageBox.Show("Unable to update your bookmarks: " + e.Message, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+					cancelButton.Enabled = false;
+					hideButton.Text = "&Close";
+					updateFinished = true;
+
+					// a hidden window would never come back
+					if(!this.Visible)
+					{
+						Close();
+					}
+				});
 			}
 
 		}
@@ -409,12 +428,13 @@ namespace del.icio.us.net
 				Easy easy = new Easy();
 				Easy.WriteFunction wf = new Easy.WriteFunction(OnWriteData);
 				easy.SetOpt(CURLoption.CURLOPT_HTTPAUTH, CURLhttpAuth.CURLAUTH_ANY);
+				easy.SetOpt(CURLoption.CURLOPT_FAILONERROR, true);
 				easy.SetOpt(CURLoption.CURLOPT_USERPWD, user + ":" + password);
 				easy.SetOpt(CURLoption.CURLOPT_URL, url);
 				easy.SetOpt(CURLoption.CURLOPT_WRITEFUNCTION, wf);					
 				easy.SetOpt(CURLoption.CURLOPT_USERAGENT, "BUD/" + version); 
 
-				easy.Perform();
+				CURLcode result = easy.Perform();
 
 				easy.Cleanup();
 				Curl.GlobalCleanup();
@@ -422,17 +442,28 @@ namespace del.icio.us.net
 				tw.Close();
 				tw = null;
 
+				if(result != CURLcode.CURLE_OK)
+				{
+					throw new Exception("the download from del.icio.us failed (" + result + ")");
+				}
 				return;
 			}
 			catch(Exception)
 			{
-				// do nothing 
+				// close the bookmarks file and let the update report the error
+				if(tw != null)
+				{
+					tw.Close();
+					tw = null;
+				}
+				throw;
 			}
 		}
 
 		public int OnWriteData(Byte[] buf, int size, int nmemb, Object extraData)
 		{
-			tw.Write(Encoding.UTF8.GetString(buf));	
+			// the bytes as they come: a character may be split between two chunks
+			((StreamWriter)tw).BaseStream.Write(buf, 0, buf.Length);
 			return (size * nmemb);
 		}
 		
@@ -575,8 +606,25 @@ namespace del.icio.us.net
 
 		private void ProgressBarStep(string msg)
 		{
-			statusBar.Text = msg;
-			progressBar.PerformStep();
+			OnWindowThread(delegate
+			{
+				statusBar.Text = msg;
+				progressBar.PerformStep();
+			});
+		}
+
+		// the update runs on a worker thread, but the controls belong to the window's thread; the status bar
+		// is asked, as under Mono the window knows its thread only once Load has returned
+		private void OnWindowThread(MethodInvoker work)
+		{
+			if(statusBar.InvokeRequired && statusBar.IsHandleCreated)
+			{
+				statusBar.Invoke(work);
+			}
+			else
+			{
+				work();
+			}
 		}
 		private void cancelButton_Click(object sender, System.EventArgs e)
 		{

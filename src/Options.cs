@@ -166,8 +166,14 @@ namespace del.icio.us.net {
 			XmlSerializer xmls = new XmlSerializer(typeof(Options));
 
 			System.IO.TextReader textReader = new System.IO.StreamReader(fileName);
-			options = (Options)xmls.Deserialize(textReader);
-			textReader.Close();
+			try
+			{
+				options = (Options)xmls.Deserialize(textReader);
+			}
+			finally
+			{
+				textReader.Close();
+			}
 			
 			return options;
 
@@ -186,18 +192,23 @@ namespace del.icio.us.net {
 		public bool Serialize(string fileName)
 		{
 			bool returnVal = false;
+			System.IO.TextWriter textWriter = null;
 
 			try
 			{
 				XmlSerializer xmls = new XmlSerializer(this.GetType());
 
-				System.IO.TextWriter textWriter = new System.IO.StreamWriter(fileName);
+				textWriter = new System.IO.StreamWriter(fileName);
 				xmls.Serialize(textWriter, this);
 				textWriter.Close();
 				returnVal = true;
 			}
 			catch(System.Exception e)
 			{
+				if(textWriter != null)
+				{
+					textWriter.Close();
+				}
 				throw e;
 			}
 

@@ -25,6 +25,7 @@ public class JobTests : IDisposable
 		bookmarks = Path.Combine(dir, "bookmarks");
 		Directory.CreateDirectory(dir);
 		Environment.CurrentDirectory = dir;
+		Control.CheckForIllegalCrossThreadCalls = true;
 	}
 
 	public void Dispose()
@@ -101,12 +102,19 @@ public class JobTests : IDisposable
 		Call(typeof(MainForm), "Main", new object[] { args });
 	}
 
+	// the update's worker thread hands its window work to this thread, so wait with the messages running
+	static void WaitForUpdate(MainForm form)
+	{
+		while (Field<Thread>(form, "workerThread").IsAlive)
+			Application.DoEvents();
+		Application.DoEvents();
+	}
+
 	MainForm ShowAndWaitForUpdate(Options options)
 	{
 		MainForm form = new MainForm(options);
 		form.Show();
-		Field<Thread>(form, "workerThread").Join();
-		Application.DoEvents();
+		WaitForUpdate(form);
 		return form;
 	}
 
@@ -132,18 +140,25 @@ public class JobTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData("secret", 1)]
-	[InlineData("wrong", 3)]
-	public void RecentUpdateOrWrongPasswordLeavesTheFolderAsItWas(string password, int hoursSinceLastUpdate)
+	[InlineData("secret", 1, null)]
+	[InlineData("wrong", 3, "Warning")]
+	public void RecentUpdateOrWrongPasswordLeavesTheFolderAsItWas(string password, int hoursSinceLastUpdate, string expectedDialog)
 	{
 		StartServer("1.0 x", "<post href='http://a.example/' description='A' tag='news' />");
 		DateTime lastUpdate = DateTime.Now.AddHours(-hoursSinceLastUpdate);
 		SaveOptions(password, lastUpdate);
 		Directory.CreateDirectory(Path.Combine(bookmarks, "old"));
 		File.WriteAllText(Path.Combine(bookmarks, "old", "kept.url"), "");
+		string opened = null;
+		OnDialogs(dialog =>
+		{
+			opened = dialog.Text;
+			dialog.Close();
+		});
 
 		Main("now");
 
+		Assert.Equal(expectedDialog, opened);
 		Assert.True(File.Exists(Path.Combine(bookmarks, "old", "kept.url")));
 		Assert.False(Directory.Exists(Path.Combine(bookmarks, "news")));
 		Assert.Equal(lastUpdate, Options.Deserialize().LastUpdate);
@@ -199,6 +214,22 @@ public class JobTests : IDisposable
 		Call(form, "settingsMenuItem_Click", null, EventArgs.Empty);
 		Assert.Equal("bob", Options.Deserialize().UserName);
 		form.Close();
+	}
+
+	[Fact]
+	public void WindowReportsAFailedUpdateThenHideClosesIt()
+	{
+		StartServer("1.0 x", "");
+		string opened = null;
+		OnDialogs(warning =>
+		{
+			opened = warning.Text;
+			warning.Close();
+		});
+		MainForm form = ShowAndWaitForUpdate(SaveOptions("wrong", new DateTime(2000, 1, 1)));
+		Assert.Equal("Warning", opened);
+		Call(form, "hideButton_Click", null, EventArgs.Empty);
+		Assert.True(form.IsDisposed);
 	}
 
 	[Fact]
@@ -288,8 +319,7 @@ public class JobTests : IDisposable
 		MainForm form = new MainForm(SaveOptions("secret", DateTime.Now));
 		form.Show();
 		Call(form, handler, null, EventArgs.Empty);
-		Field<Thread>(form, "workerThread").Join();
-		Application.DoEvents();
+		WaitForUpdate(form);
 		Assert.True(form.IsDisposed);
 	}
 }

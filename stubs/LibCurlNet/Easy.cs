@@ -9,9 +9,11 @@ namespace SeasideResearch.LibCurlNet
 {
 	public enum CURLinitFlag { CURL_GLOBAL_ALL }
 
-	public enum CURLoption { CURLOPT_URL, CURLOPT_USERPWD, CURLOPT_USERAGENT, CURLOPT_HTTPAUTH, CURLOPT_WRITEFUNCTION }
+	public enum CURLoption { CURLOPT_URL, CURLOPT_USERPWD, CURLOPT_USERAGENT, CURLOPT_HTTPAUTH, CURLOPT_WRITEFUNCTION, CURLOPT_FAILONERROR }
 
 	public enum CURLhttpAuth { CURLAUTH_ANY }
+
+	public enum CURLcode { CURLE_OK, CURLE_COULDNT_CONNECT, CURLE_HTTP_RETURNED_ERROR }
 
 	public class Curl
 	{
@@ -35,8 +37,9 @@ namespace SeasideResearch.LibCurlNet
 			options[option] = value;
 		}
 
-		// GET the URL; every chunk of the reply body, error replies included, goes to the write function
-		public void Perform()
+		// GET the URL; every chunk of the reply body goes to the write function, that of an error reply
+		// too unless CURLOPT_FAILONERROR is set
+		public CURLcode Perform()
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create((string)options[CURLoption.CURLOPT_URL]);
 			request.UserAgent = (string)options[CURLoption.CURLOPT_USERAGENT];
@@ -55,8 +58,13 @@ namespace SeasideResearch.LibCurlNet
 			catch(WebException e)
 			{
 				if(e.Response == null)
-					throw;
+					return CURLcode.CURLE_COULDNT_CONNECT;
 				response = e.Response;
+				if(Equals(options[CURLoption.CURLOPT_FAILONERROR], true))
+				{
+					response.Close();
+					return CURLcode.CURLE_HTTP_RETURNED_ERROR;
+				}
 			}
 			WriteFunction write = (WriteFunction)options[CURLoption.CURLOPT_WRITEFUNCTION];
 			using(Stream stream = response.GetResponseStream())
@@ -71,6 +79,7 @@ namespace SeasideResearch.LibCurlNet
 				}
 			}
 			response.Close();
+			return CURLcode.CURLE_OK;
 		}
 
 		public void Cleanup()
