@@ -51,7 +51,7 @@ namespace del.icio.us.net
 		private System.Windows.Forms.CheckBox showBalloonCheckBox;
 		private System.Windows.Forms.CheckBox showInTaskBarCheckBox;
 		private System.Windows.Forms.MenuItem checkForUpdateMenuItem;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem toolsMenuItem;
 		private System.Windows.Forms.MenuItem importMenuItem;
 	
 		private System.ComponentModel.Container components = null;
@@ -94,7 +94,7 @@ namespace del.icio.us.net
 			this.exitMenuItem = new System.Windows.Forms.MenuItem();
 			this.editMenuItem = new System.Windows.Forms.MenuItem();
 			this.settingsMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.toolsMenuItem = new System.Windows.Forms.MenuItem();
 			this.importMenuItem = new System.Windows.Forms.MenuItem();
 			this.helpMenuItem = new System.Windows.Forms.MenuItem();
 			this.checkForUpdateMenuItem = new System.Windows.Forms.MenuItem();
@@ -116,7 +116,7 @@ namespace del.icio.us.net
 			this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					 this.fileMenuItem,
 																					 this.editMenuItem,
-																					 this.menuItem2,
+																					 this.toolsMenuItem,
 																					 this.helpMenuItem});
 			// 
 			// fileMenuItem
@@ -145,12 +145,12 @@ namespace del.icio.us.net
 			this.settingsMenuItem.Text = "&Settings";
 			this.settingsMenuItem.Click += new System.EventHandler(this.settingsMenuItem_Click);
 			// 
-			// menuItem2
+			// toolsMenuItem
 			// 
-			this.menuItem2.Index = 2;
-			this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.importMenuItem});
-			this.menuItem2.Text = "&Tools";
+			this.toolsMenuItem.Index = 2;
+			this.toolsMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																						  this.importMenuItem});
+			this.toolsMenuItem.Text = "&Tools";
 			// 
 			// importMenuItem
 			// 
