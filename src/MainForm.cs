@@ -730,7 +730,7 @@ namespace del.icio.us.net
 				Curl.GlobalInit((int)CURLinitFlag.CURL_GLOBAL_ALL);
 				updateString = "";
 				Easy easy = new Easy();
-				Easy.WriteFunction wf = new Easy.WriteFunction(OnWriteDateUpdate);
+				Easy.WriteFunction wf = new Easy.WriteFunction(OnWriteUpdateData);
 				easy.SetOpt(CURLoption.CURLOPT_URL, UpdateUrl);
 				easy.SetOpt(CURLoption.CURLOPT_WRITEFUNCTION, wf);					
 				easy.Perform();
@@ -765,7 +765,7 @@ namespace del.icio.us.net
 			}
 		} 
 
-		public int OnWriteDateUpdate(Byte[] buf, int size, int nmemb, Object extraData)
+		public int OnWriteUpdateData(Byte[] buf, int size, int nmemb, Object extraData)
 		{
 			updateString += Encoding.UTF8.GetString(buf);
 			return (size * nmemb);
