@@ -62,8 +62,7 @@ namespace del.icio.us.net
 			InitializeComponent();
 			UpdateFromOptions();
 			Version v = new Version(Application.ProductVersion);
-			object[] args = {v.Major, v.Minor};
-			version = String.Format("{0}.{1}", args);
+			version = String.Format("{0}.{1}", v.Major, v.Minor);
 		}
 
 		/// <summary>
@@ -580,8 +579,7 @@ namespace del.icio.us.net
 
 		private void CreateShortcut(string tag, string url, string desc)
 		{
-			object[] args = {options.BookmarkFolder, tag, desc};			
-			using(TextWriter tw = new StreamWriter(string.Format("{0}\\{1}\\{2}.url", args)))
+			using(TextWriter tw = new StreamWriter(string.Format("{0}\\{1}\\{2}.url", options.BookmarkFolder, tag, desc)))
 			{
 				tw.WriteLine("[InternetShortcut]");
 				tw.WriteLine("URL=" + url);
@@ -742,8 +740,7 @@ namespace del.icio.us.net
 				if( values.Length == 2 )
 				{
 					Version version = new Version(Application.ProductVersion);
-					object[] args = {version.Major, version.Minor};
-					string curVersion = String.Format("{0}.{1}", args);
+					string curVersion = String.Format("{0}.{1}", version.Major, version.Minor);
 					if( curVersion != values[0])
 					{
 						UpdateForm uf = new UpdateForm(curVersion, values[0], values[1]);
